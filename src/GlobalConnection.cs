@@ -7,8 +7,6 @@ namespace SystemClass
 {
     public class GlobalConnection
     {
-        static string FtpServer = ConfigurationManager.AppSettings["FtpServer"];
-
         static Stream Open(string uri, string method, string userName, string password)
         {
             FtpWebRequest request = (FtpWebRequest)WebRequest.Create(uri);
@@ -24,9 +22,9 @@ namespace SystemClass
         {
             try
             {
-                using (StreamReader reader = new StreamReader(Open(FtpServer + versionNo + "/", WebRequestMethods.Ftp.ListDirectory, userName, password)))
+                using (StreamReader reader = new StreamReader(Open(ConfigurationManager.AppSettings["FtpServer"] + versionNo + "/", WebRequestMethods.Ftp.ListDirectory, userName, password)))
                 {
-                    return reader.ReadToEnd().Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                    return reader.ReadToEnd().Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                 }
             }
             catch (WebException)

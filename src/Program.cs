@@ -25,8 +25,8 @@ namespace UpdateVersion
                 }
                 else
                 {
-                    _FtpPath = Application.StartupPath + "\\";
-                    _LocalPath = Application.StartupPath + "\\";
+                    _FtpPath = Application.StartupPath + Path.DirectorySeparatorChar;
+                    _LocalPath = Application.StartupPath + Path.DirectorySeparatorChar;
                 }
 
                 //根据程序名称获取PackageCache路径

@@ -1,4 +1,4 @@
-// Stand-in for the C1Zip library, which no registry here serves: what Program.cs calls, done by System.IO.Compression.
+// Stand-in for the C1Zip library (not served here), done by System.IO.Compression.
 using System.IO;
 using System.IO.Compression;
 

@@ -9,23 +9,21 @@ namespace UpdateVersion.Tests
 {
     public class ProgramTests : IDisposable
     {
-        string root = Path.GetTempPath() + Guid.NewGuid();
-        string source, local;
+        static string bin = AppDomain.CurrentDomain.BaseDirectory + "/", root = Path.GetTempPath() + Guid.NewGuid();
+        static string source = root + "/ftp/1.0", local = root + "/local", log = root + "/log";
         Process ftp;
 
         public ProgramTests()
         {
-            source = Directory.CreateDirectory(root + "/ftp/1.0").FullName;
-            local = Directory.CreateDirectory(root + "/local").FullName;
+            Directory.CreateDirectory(source);
+            Directory.CreateDirectory(local);
             File.WriteAllText(source + "/a.txt", "a");
-            using (ZipArchive zip = new ZipArchive(File.Create(source + "/Update.Zip"), ZipArchiveMode.Create))
-            using (StreamWriter writer = new StreamWriter(zip.CreateEntry("sub/b.txt").Open()))
-            {
-                writer.Write("b");
-            }
+            Directory.CreateDirectory(root + "/zip/sub");
+            File.WriteAllText(root + "/zip/sub/b.txt", "b");
+            ZipFile.CreateFromDirectory(root + "/zip", source + "/Update.Zip");
             Script(local + "/App.exe", "");
             ftp = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m pyftpdlib -p 2121 -d " + root + "/ftp") { UseShellExecute = false, RedirectStandardError = true });
-            ftp.StandardError.ReadLine(); //监听后才写日志
+            ftp.StandardError.ReadLine(); //等服务器监听
         }
 
         public void Dispose()
@@ -33,28 +31,24 @@ namespace UpdateVersion.Tests
             ftp.Kill();
             ftp.WaitForExit();
             Directory.Delete(root, true);
+            File.Delete(bin + "Win32_Product.txt");
         }
 
-        //脚本把自己的名称和参数写进log
         void Script(string path, string more)
         {
-            File.WriteAllText(path, "#!/bin/sh\necho \"${0##*/} $*\" >> " + root + "/log\n" + more);
+            File.WriteAllText(path, "#!/bin/sh\necho \"${0##*/} $*\" >> " + log + "\n" + more);
             Process.Start("chmod", "+x " + path).WaitForExit();
         }
 
         void Run(string args)
         {
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UpdateVersion.exe");
-            Process.Start(new ProcessStartInfo("mono", exe + " " + args) { UseShellExecute = false, WorkingDirectory = local }).WaitForExit();
+            Process.Start(new ProcessStartInfo("mono", bin + "UpdateVersion.exe " + args) { UseShellExecute = false, WorkingDirectory = local }).WaitForExit();
         }
 
         string Log(int lines)
         {
-            for (int i = 0; i < 100 && (!File.Exists(root + "/log") || File.ReadAllLines(root + "/log").Length < lines); i++)
-            {
-                Thread.Sleep(100);
-            }
-            return File.ReadAllText(root + "/log");
+            SpinWait.SpinUntil(() => File.Exists(log) && File.ReadAllLines(log).Length >= lines, 10000);
+            return File.ReadAllText(log);
         }
 
         void AssertUpdated()
@@ -84,6 +78,17 @@ namespace UpdateVersion.Tests
             Run("ftp://localhost:2121/9.9/ " + local + "\\\\ App 9.9 true");
             Assert.Equal("App.exe \n", Log(1));
             Assert.Single(Directory.GetFiles(local));
+        }
+
+        [Fact]
+        public void Reinstalls()
+        {
+            string exe = "RetailGraph.exe";
+            Script(root + "/cache.msi", "");
+            Script(source + "/Retailgraph.msi", "cp " + root + "/cache.msi ${2#TARGETDIR=}" + exe);
+            File.WriteAllText(bin + "Win32_Product.txt", "Caption=" + Path.GetFileNameWithoutExtension(exe) + "|PackageCache=" + root + "/cache.msi");
+            Run(source + "/ " + local + "/");
+            Assert.Equal("cache.msi \nRetailgraph.msi /passive TARGETDIR=" + local + "/\n" + exe + " \n", Log(3));
         }
     }
 }
