@@ -21,13 +21,13 @@ namespace System.Management
             ManagementObjectCollection col = new ManagementObjectCollection();
             foreach (string line in File.Exists(file) ? File.ReadAllLines(file) : new string[0])
             {
-                ManagementBaseObject obj = new ManagementBaseObject();
-                foreach (Match pair in Regex.Matches(line, "([^|=]+)=([^|]*)"))
-                {
-                    obj[pair.Groups[1].Value] = pair.Groups[2].Value;
-                }
                 if (("|" + line + "|").Contains("|" + match.Groups[2] + "=" + match.Groups[3] + "|"))
                 {
+                    ManagementBaseObject obj = new ManagementBaseObject();
+                    foreach (Match pair in Regex.Matches(line, "([^|=]+)=([^|]*)"))
+                    {
+                        obj[pair.Groups[1].Value] = pair.Groups[2].Value;
+                    }
                     col.Add(obj);
                 }
             }
