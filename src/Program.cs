@@ -40,7 +40,7 @@ namespace UpdateVersion
                 {
                     //卸载程序
                     string cacheStr = arrMgmtObjs[0]["PackageCache"].ToString();
-                    var procDelete = Process.Start(cacheStr);
+                    var procDelete = Process.Start("msiexec", "/x \"" + cacheStr + "\"");
                     while (!procDelete.HasExited)
                     {
                         Application.DoEvents();
@@ -87,10 +87,10 @@ namespace UpdateVersion
                         {
                             GlobalConnection.DownloadFile(file, _LocalPath, "", "", _FtpPath);
 
-                            if (file.EndsWith(".Zip"))
+                            if (file.EndsWith(".Zip", StringComparison.OrdinalIgnoreCase))
                             {
                                 _IsProcessZip = true;
-                                strZipName = file;
+                                strZipName = _LocalPath + file;
                             }
                         }
 
@@ -110,7 +110,7 @@ namespace UpdateVersion
                         foreach (string file in _FileList)
                         {
                             File.Copy(file, _LocalPath + "\\" + file.Substring(file.LastIndexOf("\\")), true);
-                            if (file.EndsWith(".Zip"))
+                            if (file.EndsWith(".Zip", StringComparison.OrdinalIgnoreCase))
                             {
                                 _IsProcessZip = true;
                                 strZipName = file;

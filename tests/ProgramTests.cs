@@ -42,7 +42,7 @@ namespace UpdateVersion.Tests
 
         void Run(string args)
         {
-            Process.Start(new ProcessStartInfo("mono", bin + "UpdateVersion.exe " + args) { UseShellExecute = false, WorkingDirectory = local }).WaitForExit();
+            Process.Start(new ProcessStartInfo("mono", bin + "UpdateVersion.exe " + args) { UseShellExecute = false, WorkingDirectory = root }).WaitForExit();
         }
 
         string Log(int lines)
@@ -84,11 +84,11 @@ namespace UpdateVersion.Tests
         public void Reinstalls()
         {
             string exe = "RetailGraph.exe";
-            Script(root + "/cache.msi", "");
-            Script(source + "/Retailgraph.msi", "cp " + root + "/cache.msi ${2#TARGETDIR=}" + exe);
+            Script(root + "/msiexec", "");
+            Script(source + "/Retailgraph.msi", "cp " + root + "/msiexec ${2#TARGETDIR=}" + exe);
             File.WriteAllText(bin + "Win32_Product.txt", "Caption=" + Path.GetFileNameWithoutExtension(exe) + "|PackageCache=" + root + "/cache.msi");
             Run(source + "/ " + local + "/");
-            Assert.Equal("cache.msi \nRetailgraph.msi /passive TARGETDIR=" + local + "/\n" + exe + " \n", Log(3));
+            Assert.Equal("msiexec /x " + root + "/cache.msi\nRetailgraph.msi /passive TARGETDIR=" + local + "/\n" + exe + " \n", Log(3));
         }
     }
 }
