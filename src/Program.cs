@@ -20,8 +20,8 @@ namespace UpdateVersion
 
                 if (args.Length > 0)
                 {
-                    _FtpPath = (string)args[0];
-                    _LocalPath = (string)args[1];
+                    _FtpPath = args[0];
+                    _LocalPath = args[1];
                 }
                 else
                 {
@@ -70,10 +70,10 @@ namespace UpdateVersion
                 string strZipName = "";
                 if (args.Length > 0)
                 {
-                    _FtpPath = (string)args[0];
-                    _LocalPath = (string)args[1];
-                    _ExeName = (string)args[2];
-                    _VersionNo = (string)args[3];
+                    _FtpPath = args[0];
+                    _LocalPath = args[1];
+                    _ExeName = args[2];
+                    _VersionNo = args[3];
                     _IsConnect = Convert.ToBoolean(args[4]);
                 }
 
